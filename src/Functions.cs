@@ -18,7 +18,7 @@ using PPT = Microsoft.Office.Interop.PowerPoint;
 
 namespace PowerPointCreator
 {
-    public class Functions
+    public static class Functions
     {
         public static void RemoveWriteProtection (string s_File)
         {
@@ -58,7 +58,7 @@ namespace PowerPointCreator
             return s_Path;
         }
 
-        public static string ToStr (object o_Value)
+        public static string ToStr (this object o_Value)
         {
             if ((o_Value == null) || (o_Value == DBNull.Value))
             {
@@ -100,7 +100,7 @@ namespace PowerPointCreator
             return ToBool(o_Value) ? MsoTriState.msoTrue : MsoTriState.msoFalse;
         }
 
-        public static int ToInt (object o_Value)
+        public static int ToInt (this object o_Value)
         {
             if (o_Value == null)
             {
@@ -142,7 +142,7 @@ namespace PowerPointCreator
             }
         }
 
-        public static float ToFloat (string s_In)
+        public static float ToFloat (this string s_In)
         {
             // Commas become dots so that both "1,5" and "1.5" parse as 1.5 under the invariant
             // culture; a thousands separator such as "1,000.5" then fails and gives 0.
@@ -543,7 +543,7 @@ namespace PowerPointCreator
             return Path.GetFullPath(Path.Combine(Directory.GetCurrentDirectory(), s_RelPath));
         }
 
-        public static string ToIndexer (int s32_Index, int s32_MinDigits)
+        public static string ToIndexer (this int s32_Index, int s32_MinDigits)
         {
             // The table has 25 letters because "J" is left out, so the result is base 25. Example:
             // ToIndexer(26, 1) gives "BB".
@@ -694,7 +694,7 @@ namespace PowerPointCreator
             return s_Trimmed;
         }
 
-        public static string[] SplitAtFirst (string s_String, string s_Delim)
+        public static string[] SplitAtFirst (this string s_String, string s_Delim)
         {
             int s32_Pos = s_String.IndexOf(s_Delim);
 
