@@ -211,8 +211,8 @@ namespace PowerPointCreator
 						i_Shape.Table.Columns[col + 1].Width = (float)wws[col];
 					}
 
-					//height greater than "maxHeight" corresponds to table is too long
-					int maxHeight = Functions.GetRemoveAttribInt(x_Shape.Name, atts, "MaxHeight", 0);
+					//height greater than "maxHeight" corresponds to table is too long; without it, the room below the table
+					int maxHeight = Functions.GetRemoveAttribInt(x_Shape.Name, atts, "MaxHeight", DOCUMENT_HEIGHT - top);
 					InsertTableRows(i_Shape, x_Shape, i_AllStyles, maxHeight, ref b_TableContinued, "Table '" + s_Name + "'");
 				} break;
 
