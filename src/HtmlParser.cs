@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using System.Collections;
+using System.Collections.Specialized;
 
 namespace PowerPointCreator
 {
@@ -62,13 +63,13 @@ namespace PowerPointCreator
         {
             public string     ms_Open     = "";
             public string     ms_Close    = "";
-            public Hashtable  mi_Attributes = new Hashtable();
+            public OrderedDictionary mi_Attributes = new OrderedDictionary();
 
             public void ToString (StringBuilder s_Html)
             {
                 s_Html.Append(ms_Open);
 
-                // Attributes come out in Hashtable order, not their source order.
+                // Attributes come out in their source order, so <?xml version=... encoding=...?> stays valid.
                 foreach (string s_Name in mi_Attributes.Keys)
                 {
                     s_Html.AppendFormat(" {0}=\"{1}\"", s_Name, mi_Attributes[s_Name]);
