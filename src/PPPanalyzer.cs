@@ -312,7 +312,8 @@ namespace PowerPointCreator
 						{
 							i_Style.s_Name = ""; // empty style
 						}
-						if (i_Style.x_Node != null)
+						// An element with no style at all gets no Style attribute, which would name an undefined style.
+						if (i_Style.x_Node != null && (i_Style.s_Common + i_Style.s_Name).Length > 0)
 						{
 							// combine the style references
 							string s_Styles = i_Style.s_Common + i_Style.s_Name;
