@@ -458,7 +458,7 @@ namespace PowerPointCreator
                 throw new Exception("The Key " + s_Text + " is missing in the Replacements Hashtable!");
             }
 
-            if (o_XmlObject is XmlNode)
+            if (!(o_XmlObject is XmlAttribute))
             {
                 // Replacement for node text.
 
