@@ -686,7 +686,7 @@ namespace PowerPointCreator
             }
 
             // The length check keeps a whitespace-only input as a single space instead of two.
-            if (Char.IsWhiteSpace(c_End) && (s_Trimmed.Length > 1))
+            if (Char.IsWhiteSpace(c_End) && (s_Trimmed.Trim().Length > 0))
             {
                 s_Trimmed += " ";
             }
