@@ -722,20 +722,21 @@ namespace PowerPointCreator
             {
                 // Processes named System are skipped. For other processes that cannot be read, the
                 // module name stays empty and they never match.
-                if (String.Compare(proc.ProcessName, "System", true) == 0)
-                {
-                    continue;
-                }
-
                 string s_Module = "";
 
                 try
                 {
+                    if (String.Compare(proc.ProcessName, "System", true) == 0)
+                    {
+                        continue;
+                    }
+
                     s_Module = proc.MainModule.ModuleName;
                 }
                 catch
                 {
-                    // Ignore error. Can happen if process is protected.
+                    // Ignore error. Can happen if process is protected, or has exited since the
+                    // list was read.
                 }
 
                 if (String.Compare(s_Module, s_ExeName, true) == 0)
