@@ -40,7 +40,7 @@ namespace PowerPointCreator.Tests
 			i_Repl["Title"]  = "Staff";
 			i_Repl["Color"]  = " #00FF00 ";
 			i_Repl["People"] = new DataSource(i_People);
-			Presentation i_First = Helpers.Create(s_Dir, null, "<Shapes><TextBox Left=\"1\" Top=\"1\" Width=\"99\">First</TextBox></Shapes>");
+			Helpers.Create(s_Dir, null, "<Shapes><TextBox Left=\"1\" Top=\"1\" Width=\"99\">First</TextBox></Shapes>");
 
 			PPPcreator i_Creator = new PPPcreator(s_Dir, false, Helpers.Log);
 			i_Creator.LoadPresentation(Path.Combine(s_Dir, "out.ppt"));
