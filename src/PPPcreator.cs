@@ -280,8 +280,9 @@ namespace PowerPointCreator
 				// A row is added only while the table shape plus this row stays within the limit;
 				// MaxHeight 400 and first row 20 give a limit of 420, so with the shape at 380 a
 				// 30 high row (380+30=410) fits and a 50 high row (430) triggers continuation on a
-				// new slide.
-				if (f_MaxTableHeight - i_TableShape.Height - rowHeight < 0) { b_TableContinued = true; break; }
+				// new slide. The first row of a slide is always added, since a row that does not fit
+				// an empty table fits on no slide.
+				if (n_RowNo > 0 && f_MaxTableHeight - i_TableShape.Height - rowHeight < 0) { b_TableContinued = true; break; }
 				mi_LogView.Write(LogView.eType.Trace, "Insert new Table Row " + n_RowNo);
 				++n_RowNo;
 
@@ -289,6 +290,8 @@ namespace PowerPointCreator
 				// row from AddTable stays last until it is deleted after the loop.
 				Microsoft.Office.Interop.PowerPoint.Row newRow = i_Table.Rows.Add(i_Table.Rows.Count);
 				newRow.Height = rowHeight;
+				// Such a first row that is higher than the limit is written in full.
+				bool b_TooHigh = (n_RowNo == 1 && f_MaxTableHeight - i_TableShape.Height < 0);
 				// b_TableContinued is still true here only on the first row of a continuation
 				// slide, so a dashed top border marks the table as carried over from the previous
 				// slide.
@@ -314,7 +317,7 @@ namespace PowerPointCreator
 					SetProperties(i_TableCell, typeof(Microsoft.Office.Interop.PowerPoint.Cell), h_Styles, s_Name);
 					// The cell may grow by whatever height the table still has free, so a cell 20
 					// high in a 300 high table with a 420 limit may reach 140.
-					float f_MaxCellHeight = f_MaxTableHeight - i_TableShape.Height + i_TableCell.Shape.Height;
+					float f_MaxCellHeight = b_TooHigh ? 0 : f_MaxTableHeight - i_TableShape.Height + i_TableCell.Shape.Height;
 					if (!WriteFormattedText(x_Cell, i_TableCell.Shape, f_MaxCellHeight)) b_TableContinued = true;
 				}
 				if (b_TableContinued) break;

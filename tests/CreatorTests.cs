@@ -116,6 +116,11 @@ namespace PowerPointCreator.Tests
 			Assert.Equal(MsoLineDashStyle.msoLineSolid, i_First[1].Cells[1].Borders[PpBorderType.ppBorderTop].DashStyle);
 			Assert.Equal(MsoLineDashStyle.msoLineDash, i_Next[1].Cells[1].Borders[PpBorderType.ppBorderTop].DashStyle);
 			Assert.Equal(MsoLineDashStyle.msoLineSolid, i_Next[i_Next.Count].Cells[1].Borders[PpBorderType.ppBorderBottom].DashStyle);
+
+			// A row higher than MaxHeight fits on no slide, so it gets one of its own.
+			i_Pres = Helpers.Create(Helpers.NewFolder(), null, "<Shapes><Table Left=\"10\" Top=\"10\" ColumnWidths=\"200\" MaxHeight=\"100\">" +
+				"<Row><Cell>r1</Cell></Row><Row Height=\"150\"><Cell>tall</Cell></Row><Row><Cell>r3</Cell></Row></Table></Shapes>");
+			Assert.Equal(new string[] { "r1", "tall", "r3" }, CellTexts(i_Pres).ToArray());
 		}
 
 		[Fact]
