@@ -226,6 +226,12 @@ namespace PowerPointCreator
             {
                 foreach (XmlNode x_Node in x_Styles.ChildNodes)
                 {
+                    // Only elements are styles; a comment or text has no attributes.
+                    if (!(x_Node is XmlElement))
+                    {
+                        continue;
+                    }
+
                     // Styles are read without resolving their own Style attribute, so one style
                     // cannot build on another.
                     i_Styles[x_Node.Name] = GetMergedXmlAttributes(x_Node, null);

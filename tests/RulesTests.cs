@@ -55,7 +55,7 @@ namespace PowerPointCreator.Tests
 		[Fact]
 		public void StylesApplyInTheirOrder_OwnAttributesWin_AndAnUndefinedStyleThrows()
 		{
-			XmlNode x_Root = Load("<Root><Styles><A x=\"1\" y=\"1\" /><B y=\"2\" z=\"2\" /></Styles>" +
+			XmlNode x_Root = Load("<Root><Styles><A x=\"1\" y=\"1\" /><!-- B wins -->text<B y=\"2\" z=\"2\" /></Styles>" +
 				"<Shapes><TextBox Style=\"A, B\" z=\"3\" /><Line Style=\"A,C\" /></Shapes></Root>");
 			Hashtable i_Styles = Functions.ReadXmlStyles(x_Root);
 			Hashtable i_Merged = Functions.GetMergedXmlAttributes(x_Root.SelectSingleNode("Shapes/TextBox"), i_Styles);
