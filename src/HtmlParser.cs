@@ -10,7 +10,8 @@ namespace PowerPointCreator
         public static string HtmlToXml (string s_Html)
         {
             // Matching ignores case, so "<br>" and "<p>" are rewritten as well. Only the bare
-            // forms are changed: "<br/>" or "<p class=x>" stay as they are.
+            // forms are changed here: "<br/>" stays as it is, and "<p class=x>" is rewritten
+            // below.
             s_Html = Functions.Replace(s_Html, "<BR>", "<BR />");
             s_Html = Functions.Replace(s_Html, "</P>", "");
             // Each paragraph start becomes two line breaks and its end tag is dropped, leaving no
@@ -52,6 +53,14 @@ namespace PowerPointCreator
                 s32_Pos = s32_NextTag;
 
                 HtmlNode i_Node = GetNextTag(ref s_Html, ref s32_Pos);
+
+                // A paragraph start with attributes, such as <P align="center">, becomes two line
+                // breaks as well, since its end tag is gone; a closed <P ... /> stays.
+                if ((String.Compare(i_Node.ms_Open, "<P", true) == 0) && (i_Node.ms_Close == ">"))
+                {
+                    s_Xml.Append("<BR/><BR/>");
+                    continue;
+                }
 
                 i_Node.ToString(s_Xml);
             }

@@ -13,6 +13,7 @@ namespace PowerPointCreator.Tests
 		public void HtmlToXmlClosesBreaksAndParagraphs_RenamesSpaces_AndKeepsTagsAttributesAndComments()
 		{
 			Assert.Equal("a<BR/>b<BR/><BR/>c#nbsp;d    ", HtmlParser.HtmlToXml("a<br>b<p>c</P>&nbsp;d"));
+			Assert.Equal("a<BR/><BR/>c    ", HtmlParser.HtmlToXml("a<P align=\"center\">c</p>"));
 			Assert.Equal("<FONT SIZE=\"30\" COLOR=\"#FF0000\">x</FONT>    ", HtmlParser.HtmlToXml("<FONT SIZE=30 COLOR=\"#FF0000\">x</FONT>"));
 			Assert.Equal("<!-- <a=b> -->x    ", HtmlParser.HtmlToXml("<!-- <a=b> -->x"));
 			Assert.Equal("<?xml version=\"1.0\" encoding=\"utf-16\"?><Root><Img src=\"a.png\"/></Root>    ",
