@@ -216,13 +216,15 @@ namespace PowerPointCreator
 				{
 					x_Shape.SetAttribute("Name", x_XmlShape.Name);
 					// Lines are stored by their end points, derived as Left+Width and Top+Height,
-					// e.g. Left 10, Width 50 gives EndX 60.
+					// e.g. Left 10, Width 50 gives EndX 60; a flipped line begins at that end.
 					if (x_XmlShape.Type == MsoShapeType.msoLine)
 					{
-						x_Shape.SetAttribute("BeginX", "" + x_XmlShape.Left);
-						x_Shape.SetAttribute("BeginY", "" + x_XmlShape.Top);
-						x_Shape.SetAttribute("EndX", "" + (x_XmlShape.Left + x_XmlShape.Width));
-						x_Shape.SetAttribute("EndY", "" + (x_XmlShape.Top + x_XmlShape.Height));
+						float f_FlipX = (x_XmlShape.HorizontalFlip == MsoTriState.msoTrue) ? x_XmlShape.Width : 0;
+						float f_FlipY = (x_XmlShape.VerticalFlip == MsoTriState.msoTrue) ? x_XmlShape.Height : 0;
+						x_Shape.SetAttribute("BeginX", "" + (x_XmlShape.Left + f_FlipX));
+						x_Shape.SetAttribute("BeginY", "" + (x_XmlShape.Top + f_FlipY));
+						x_Shape.SetAttribute("EndX", "" + (x_XmlShape.Left + x_XmlShape.Width - f_FlipX));
+						x_Shape.SetAttribute("EndY", "" + (x_XmlShape.Top + x_XmlShape.Height - f_FlipY));
 					}
 					else
 					{

@@ -112,11 +112,11 @@ namespace PowerPointCreator.Tests
 		[Fact]
 		public void WritesALineByItsEndsAndATableByItsColumnsRowsAndCells()
 		{
-			XmlDocument x_Doc = Analyze(Helpers.NewFolder(), "<Shapes><Line BeginX=\"300\" BeginY=\"250\" EndX=\"10\" EndY=\"200\" />" +
+			XmlDocument x_Doc = Analyze(Helpers.NewFolder(), "<Shapes><Line BeginX=\"300\" BeginY=\"200\" EndX=\"10\" EndY=\"250\" />" +
 				"<Table Left=\"10\" Top=\"300\" ColumnWidths=\"100,200\"><Row><Cell>a</Cell><Cell>b</Cell></Row><Row><Cell>c</Cell><Cell /></Row></Table></Shapes>");
 
 			XmlElement x_Line = (XmlElement)x_Doc.SelectSingleNode("Root/Shapes/Line");
-			Assert.Equal(new string[] { "10", "200", "300", "250" }, new string[] { x_Line.GetAttribute("BeginX"),
+			Assert.Equal(new string[] { "300", "200", "10", "250" }, new string[] { x_Line.GetAttribute("BeginX"),
 				x_Line.GetAttribute("BeginY"), x_Line.GetAttribute("EndX"), x_Line.GetAttribute("EndY") });
 			Assert.False(x_Line.HasAttribute("Style"));
 			XmlElement x_Table = (XmlElement)x_Doc.SelectSingleNode("Root/Shapes/Table");

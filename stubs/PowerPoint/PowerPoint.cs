@@ -310,11 +310,14 @@ namespace Microsoft.Office.Interop.PowerPoint
 			return i_Shape;
 		}
 
-		// Left and Top are the smaller ends, Width and Height the spans.
+		// Left and Top are the smaller ends, Width and Height the spans; a line that runs to the
+		// left or upwards is flipped.
 		public Shape AddLine(float f_BeginX, float f_BeginY, float f_EndX, float f_EndY)
 		{
 			Shape i_Shape = Add(MsoShapeType.msoLine, Math.Min(f_BeginX, f_EndX), Math.Min(f_BeginY, f_EndY),
 								Math.Abs(f_EndX - f_BeginX), Math.Abs(f_EndY - f_BeginY));
+			i_Shape.Set("HorizontalFlip", f_EndX < f_BeginX ? MsoTriState.msoTrue : MsoTriState.msoFalse);
+			i_Shape.Set("VerticalFlip", f_EndY < f_BeginY ? MsoTriState.msoTrue : MsoTriState.msoFalse);
 			i_Shape.Line.Visible = MsoTriState.msoTrue;
 			i_Shape.Line.Weight  = 1;
 			return i_Shape;
@@ -416,6 +419,16 @@ namespace Microsoft.Office.Interop.PowerPoint
 				return Get<float>("Height");
 			}
 			set { Set("Height", value); }
+		}
+
+		public MsoTriState HorizontalFlip
+		{
+			get { return Get<MsoTriState>("HorizontalFlip"); }
+		}
+
+		public MsoTriState VerticalFlip
+		{
+			get { return Get<MsoTriState>("VerticalFlip"); }
 		}
 
 		public MsoAutoShapeType AutoShapeType
