@@ -71,6 +71,7 @@ namespace PowerPointCreator
 
 			// Make a text range at the end of the textbox.
 			Pp.TextRange i_TxtRg = mi_TxtBox.TextFrame.TextRange;
+			int s32_Marker = 0;		// Length of the list marker inserted before this word.
 			
 			// Special case if we are inserting a list item.
 			if (mb_List)
@@ -82,6 +83,7 @@ namespace PowerPointCreator
 				mb_Apply = true;
 				string s_ListChar = "\r \uF077 ";
 				i_TxtRg.InsertAfter(s_ListChar);
+				s32_Marker = s_ListChar.Length;
 
 				// set the format for the list character
 				int s32_Len = i_TxtRg.Length;
@@ -126,9 +128,10 @@ namespace PowerPointCreator
             // If we have exceeded the height, delete what we added.
 			if (f_MaxHeight > 0 && mi_TxtBox.Height > f_MaxHeight)
 			{
-					 // The height is checked after insertion, so only the new word is removed, not
-					 // an earlier list marker.
-					 i_NewRg.Delete();
+					 // The height is checked after insertion; the new word is removed together with
+					 // a list marker inserted for it, which stays pending.
+					 i_TxtRg.Characters(s32_Length + 1 - s_Word.Length - s32_Marker, s_Word.Length + s32_Marker).Delete();
+					 mb_List = (s32_Marker > 0);
 				    return false;
 			}
             return true;

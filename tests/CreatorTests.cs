@@ -179,6 +179,11 @@ namespace PowerPointCreator.Tests
 			}
 			Assert.True(i_Parts.Count > 2);
 			Assert.Equal(s_Words, string.Join(" ", (string[])i_Parts.ToArray(typeof(string))));
+
+			// A list item that does not fit leaves no bullet behind and goes on with it.
+			i_Pres = Helpers.Create(Helpers.NewFolder(), null, "<Shapes><Table Left=\"10\" Top=\"10\" ColumnWidths=\"200\" MaxHeight=\"60\">" +
+				"<Row><Cell><HTML>first<BR>second<LI>item</LI></HTML></Cell></Row></Table></Shapes>");
+			Assert.Equal(new string[] { "first\rsecond", "\uF077 item" }, CellTexts(i_Pres).ToArray());
 		}
 
 		[Fact]
