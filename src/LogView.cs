@@ -227,6 +227,14 @@ namespace PowerPointCreator
 
         public void Write (eType e_Type, string s_Text)
         {
+            // A line from another thread is written on the UI thread, so no two writers and no
+            // timer retry use the buffers and the colour list at once.
+            if (InvokeRequired)
+            {
+                Invoke(new delWriteLog(Write), new object[] { e_Type, s_Text });
+                return;
+            }
+
             // DoEvents is still called for skipped trace lines so the window stays responsive
             // during long runs.
             if (!Defaults.DetailedLogging && (e_Type == eType.Trace))
