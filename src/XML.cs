@@ -224,6 +224,9 @@ namespace PowerPointCreator
 					ComboBox i_Combo = (ComboBox) i_Ctrl;
 					// Returns -1 when no item matches, which clears the selection.
 					i_Combo.SelectedIndex = i_Combo.FindStringExact(s_Text);
+					// An editable combo box gets back a typed text that is none of its items.
+					if ((i_Combo.SelectedIndex < 0) && (i_Combo.DropDownStyle != ComboBoxStyle.DropDownList))
+						i_Combo.Text = s_Text;
 					continue;
 				}
 
