@@ -35,12 +35,13 @@ namespace PowerPointCreator
 
         public static void ExecuteFile (string s_File, ProcessWindowStyle e_Wnd)
         {
-            Process p = new Process();
+            using (Process p = new Process())
+            {
+                p.StartInfo.FileName    = s_File;
+                p.StartInfo.WindowStyle = e_Wnd;
 
-            p.StartInfo.FileName    = s_File;
-            p.StartInfo.WindowStyle = e_Wnd;
-
-            p.Start();
+                p.Start();
+            }
         }
 
         public static string TerminatePath (string s_Path)
@@ -512,9 +513,10 @@ namespace PowerPointCreator
         {
             Assembly  i_Assembly = System.Reflection.Assembly.GetExecutingAssembly();
     		Stream    i_Str      = i_Assembly.GetManifestResourceStream(s_ResourceName);
-    		StreamReader i_Reader   = new StreamReader(i_Str);
-
-    		return i_Reader.ReadToEnd();
+    		using (StreamReader i_Reader = new StreamReader(i_Str))
+    		{
+    			return i_Reader.ReadToEnd();
+    		}
         }
 
         public static string ReadFileIntoString (string s_Path, Encoding e_Enc)
