@@ -397,7 +397,7 @@ namespace PowerPointCreator
 			mi_LogView.Write(LogView.eType.Trace, "DrawHelperGrid()");
 
 			for(int x=20; x<DOCUMENT_WIDTH; x+=20) {
-				Microsoft.Office.Interop.PowerPoint.Shape i_VertLine = i_Slide.Shapes.AddLine(x, 0, x, 540);
+				Microsoft.Office.Interop.PowerPoint.Shape i_VertLine = i_Slide.Shapes.AddLine(x, 0, x, DOCUMENT_HEIGHT);
 				// Lines every 100 points are solid, the others dash-dot.
 				if (x%100 != 0) i_VertLine.Line.DashStyle = MsoLineDashStyle.msoLineDashDot;
 				i_VertLine.Line.Weight = 1;
@@ -405,7 +405,7 @@ namespace PowerPointCreator
 				System.Windows.Forms.Application.DoEvents();
 			}
 			for(int y=20; y<DOCUMENT_HEIGHT; y+=20) {
-				Microsoft.Office.Interop.PowerPoint.Shape i_HorzLine = i_Slide.Shapes.AddLine(0, y, 720, y);
+				Microsoft.Office.Interop.PowerPoint.Shape i_HorzLine = i_Slide.Shapes.AddLine(0, y, DOCUMENT_WIDTH, y);
 				if (y%100 != 0) i_HorzLine.Line.DashStyle = MsoLineDashStyle.msoLineDashDot;
 				i_HorzLine.Line.Weight = 1;
 				i_HorzLine.Line.ForeColor.RGB = 0xCCCCCC;
