@@ -251,7 +251,7 @@ namespace PowerPointCreator
 
             if ((i_AllStyles != null) && (x_StyleAttrib != null))
             {
-                string s_Name = (string) x_StyleAttrib.InnerText;
+                string s_Name = x_StyleAttrib.InnerText;
 
                 // Several comma-separated styles are applied left to right, so later styles
                 // override earlier ones; the node's own attributes then override all styles.

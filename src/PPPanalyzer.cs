@@ -138,8 +138,7 @@ namespace PowerPointCreator
 			{
 				// Each slide is written to its own file with a two-digit 0-based suffix, e.g.
 				// "Deck_Slide03.xml".
-				int s32_Slide2 = s32_Slide;
-				AnalyzeSlide(s32_Slide2, s_OutputPath + ms_FileName + "_Slide" + s32_Slide.ToString("D2") + ".xml");
+				AnalyzeSlide(s32_Slide, s_OutputPath + ms_FileName + "_Slide" + s32_Slide.ToString("D2") + ".xml");
 			}
 		}
 
@@ -554,8 +553,7 @@ namespace PowerPointCreator
 			if (s_ObjPath.Length > 0) s_ObjPath += ".";
 			System.Windows.Forms.Application.DoEvents();
 
-			System.Reflection.PropertyInfo[] x = t_COM.GetProperties();
-			foreach (System.Reflection.PropertyInfo i in x)
+			foreach (System.Reflection.PropertyInfo i in t_COM.GetProperties())
 			{
 				// Application and Parent lead back up the object graph and would recurse without
 				// end.
@@ -568,8 +566,7 @@ namespace PowerPointCreator
 						System.Reflection.MethodInfo q_Dim = t_COM.GetMethod("get_Item");
 						// Indexed Item properties cannot be read through GetValue, so get_Item is
 						// called with every value of an enum index; a non-enum index is skipped.
-						System.Reflection.ParameterInfo z = q_Dim.GetParameters()[0];
-						Type t_Dim = z.ParameterType;
+						Type t_Dim = q_Dim.GetParameters()[0].ParameterType;
 						if (t_Dim.IsEnum)
 						{
 							foreach (object o_Dim in Enum.GetValues(t_Dim))

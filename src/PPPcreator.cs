@@ -382,7 +382,7 @@ namespace PowerPointCreator
 					if (!i_NewWr.Append(s_Word, f_MaxHeight)) {
 						// The word that did not fit and the unwritten rest are put back into the
 						// node, so the next slide continues with exactly this text.
-						x_Node.InnerText = s_Word.TrimStart(new char[0]) + s_ToDo;
+						x_Node.InnerText = s_Word.TrimStart() + s_ToDo;
 						return false;
 					}
 				}

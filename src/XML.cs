@@ -236,10 +236,10 @@ namespace PowerPointCreator
 					Form i_Form = ((Form)i_Ctrl);
 					if (i_Form.WindowState == FormWindowState.Normal)
 					{
-						((Form)i_Ctrl).Top = ReadSubNode(x_Node, i_Form.Name + "_Top", (System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height - ((Form)i_Ctrl).Height) / 2);
-						((Form)i_Ctrl).Left = ReadSubNode(x_Node, i_Form.Name + "_Left", (System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width - ((Form)i_Ctrl).Width) / 2);
-						((Form)i_Ctrl).Width = ReadSubNode(x_Node, i_Form.Name + "_Width", ((Form)i_Ctrl).Width);
-						((Form)i_Ctrl).Height = ReadSubNode(x_Node, i_Form.Name + "_Height", ((Form)i_Ctrl).Height);
+						i_Form.Top = ReadSubNode(x_Node, i_Form.Name + "_Top", (System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height - i_Form.Height) / 2);
+						i_Form.Left = ReadSubNode(x_Node, i_Form.Name + "_Left", (System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width - i_Form.Width) / 2);
+						i_Form.Width = ReadSubNode(x_Node, i_Form.Name + "_Width", i_Form.Width);
+						i_Form.Height = ReadSubNode(x_Node, i_Form.Name + "_Height", i_Form.Height);
 					}
 					continue;
 				}
