@@ -26,10 +26,10 @@ namespace PowerPointCreator
 		{
 			mi_LogView.Write(LogView.eType.Trace, "AnalyzeDefaults()");
 			mb_DefaultShapes = true;
-			string s1 = Functions.GetRelFile("..\\Resources\\DefaultShapes.ppt");
-			string s2 = Functions.GetRelFile("..\\Resources\\DefaultShapes.xml");
-			LoadPresentation(s1);
-			AnalyzeSlide(0, s2);
+			string s_PptFile = Functions.GetRelFile("..\\Resources\\DefaultShapes.ppt");
+			string s_XmlFile = Functions.GetRelFile("..\\Resources\\DefaultShapes.xml");
+			LoadPresentation(s_PptFile);
+			AnalyzeSlide(0, s_XmlFile);
 		}
 
 		// Load the presentation.
@@ -193,16 +193,16 @@ namespace PowerPointCreator
 			System.Xml.XmlNode x_Shapes = XML.AppendChildNode(x_Root.Root, "Shapes");
 
 			StyleList i_StyleList = new StyleList();
-			foreach (P.Shape x_XmlShape in i_Slide.Shapes)
+			foreach (P.Shape i_Shape in i_Slide.Shapes)
 			{
 				System.Windows.Forms.Application.DoEvents();
 				// The enum names start with a three-character "mso" prefix, e.g. msoAutoShape
 				// becomes "AutoShape", which is also the element name used for the defaults
 				// lookup.
-				string t_COM = x_XmlShape.Type.ToString().Substring(3);
-				System.Xml.XmlElement x_Shape = (System.Xml.XmlElement)XML.AppendChildNode(x_Shapes, t_COM);
+				string s_ShapeType = i_Shape.Type.ToString().Substring(3);
+				System.Xml.XmlElement x_Shape = (System.Xml.XmlElement)XML.AppendChildNode(x_Shapes, s_ShapeType);
 				Hashtable i_Attribs = new Hashtable();
-				AnalyzeCOM(x_XmlShape, typeof(P.Shape), i_Attribs, (Hashtable)mi_Defaults[t_COM]);
+				AnalyzeCOM(i_Shape, typeof(P.Shape), i_Attribs, (Hashtable)mi_Defaults[s_ShapeType]);
 
 				// discard some attributes for Common!
 				i_Attribs.Remove("Shape.Left");
@@ -213,46 +213,46 @@ namespace PowerPointCreator
 
 				if (!mb_DefaultShapes)
 				{
-					x_Shape.SetAttribute("Name", x_XmlShape.Name);
+					x_Shape.SetAttribute("Name", i_Shape.Name);
 					// Lines are stored by their end points, derived as Left+Width and Top+Height,
 					// e.g. Left 10, Width 50 gives EndX 60; a flipped line begins at that end.
-					if (x_XmlShape.Type == MsoShapeType.msoLine)
+					if (i_Shape.Type == MsoShapeType.msoLine)
 					{
-						float f_FlipX = (x_XmlShape.HorizontalFlip == MsoTriState.msoTrue) ? x_XmlShape.Width : 0;
-						float f_FlipY = (x_XmlShape.VerticalFlip == MsoTriState.msoTrue) ? x_XmlShape.Height : 0;
-						x_Shape.SetAttribute("BeginX", "" + (x_XmlShape.Left + f_FlipX));
-						x_Shape.SetAttribute("BeginY", "" + (x_XmlShape.Top + f_FlipY));
-						x_Shape.SetAttribute("EndX", "" + (x_XmlShape.Left + x_XmlShape.Width - f_FlipX));
-						x_Shape.SetAttribute("EndY", "" + (x_XmlShape.Top + x_XmlShape.Height - f_FlipY));
+						float f_FlipX = (i_Shape.HorizontalFlip == MsoTriState.msoTrue) ? i_Shape.Width : 0;
+						float f_FlipY = (i_Shape.VerticalFlip == MsoTriState.msoTrue) ? i_Shape.Height : 0;
+						x_Shape.SetAttribute("BeginX", "" + (i_Shape.Left + f_FlipX));
+						x_Shape.SetAttribute("BeginY", "" + (i_Shape.Top + f_FlipY));
+						x_Shape.SetAttribute("EndX", "" + (i_Shape.Left + i_Shape.Width - f_FlipX));
+						x_Shape.SetAttribute("EndY", "" + (i_Shape.Top + i_Shape.Height - f_FlipY));
 					}
 					else
 					{
-						x_Shape.SetAttribute("Left", "" + x_XmlShape.Left);
-						x_Shape.SetAttribute("Top", "" + x_XmlShape.Top);
-						x_Shape.SetAttribute("Width", "" + x_XmlShape.Width);
-						x_Shape.SetAttribute("Height", "" + x_XmlShape.Height);
+						x_Shape.SetAttribute("Left", "" + i_Shape.Left);
+						x_Shape.SetAttribute("Top", "" + i_Shape.Top);
+						x_Shape.SetAttribute("Width", "" + i_Shape.Width);
+						x_Shape.SetAttribute("Height", "" + i_Shape.Height);
 					}
 				}
 
-				switch (x_XmlShape.Type)
+				switch (i_Shape.Type)
 				{
 					case MsoShapeType.msoAutoShape:
-						x_Shape.SetAttribute("AutoShapeType", x_XmlShape.AutoShapeType.ToString());
+						x_Shape.SetAttribute("AutoShapeType", i_Shape.AutoShapeType.ToString());
 						i_Attribs.Remove("Shape.AutoShapeType");
 						break;
 					case MsoShapeType.msoTable:
 						string s_Widths = "";
-						for (int i = 0; i < x_XmlShape.Table.Columns.Count; i++)
+						for (int i = 0; i < i_Shape.Table.Columns.Count; i++)
 						{
 							if (i > 0) s_Widths += ",";
 							// Table collections are 1-based, hence i + 1; widths are truncated to
 							// whole points.
-							s_Widths += "" + (int)x_XmlShape.Table.Columns[i + 1].Width;
+							s_Widths += "" + (int)i_Shape.Table.Columns[i + 1].Width;
 						}
 						x_Shape.SetAttribute("ColumnWidths", s_Widths);
-						for (int s32_Row = 1; s32_Row <= x_XmlShape.Table.Rows.Count; s32_Row++)
+						for (int s32_Row = 1; s32_Row <= i_Shape.Table.Rows.Count; s32_Row++)
 						{
-							P.Row i_Row = x_XmlShape.Table.Rows[s32_Row];
+							P.Row i_Row = i_Shape.Table.Rows[s32_Row];
 							Hashtable i_RowAttribs = new Hashtable();
 							AnalyzeCOM(i_Row, typeof(P.Row), i_RowAttribs, (Hashtable)mi_Defaults["Row"]);
 							System.Xml.XmlNode x_Row = XML.AppendChildNode(x_Shape, "Row");
@@ -388,33 +388,33 @@ namespace PowerPointCreator
 					}
 
 					// find out which attribute is used most in all styles
-					string a_Common = "";
-					int n_Shapes = 0;
-					Hashtable i_Hashes = new Hashtable();
+					string s_CommonList = "";
+					int n_MaxWeight = 0;
+					Hashtable i_UseCounts = new Hashtable();
 					// The candidate is an index list, not an attribute. Its weight grows with how
 					// many attributes share that list and with its length, so lists naming more
 					// styles win. Two attributes on "0001,0003," (10 chars) give 2*10/5 = 4.
-					foreach (string key in i_NumStyles.Values)
+					foreach (string s_IndexList in i_NumStyles.Values)
 					{
 						// count how ofen it is used
-						int n_Used = i_Hashes[key].ToInt() + 1;
-						i_Hashes[key] = n_Used;
+						int n_Used = i_UseCounts[s_IndexList].ToInt() + 1;
+						i_UseCounts[s_IndexList] = n_Used;
 
 						// calculate the weight of each entry
 						// using several common attributes is more interesting
-						int n_Weight = (n_Used * key.Length) / 5;
+						int n_Weight = (n_Used * s_IndexList.Length) / 5;
 
 						// find out which one is most useful
-						if (n_Weight > n_Shapes)
+						if (n_Weight > n_MaxWeight)
 						{
-							n_Shapes = n_Weight;
-							a_Common = key;
+							n_MaxWeight = n_Weight;
+							s_CommonList = s_IndexList;
 						}
 					}
 
 					// abort if no more weight is found
 					// abort entirely if there are no more common attribs found
-					if (n_Shapes < 10 || a_Common.Length < 10)
+					if (n_MaxWeight < 10 || s_CommonList.Length < 10)
 					{
 						break;
 					}
@@ -423,7 +423,7 @@ namespace PowerPointCreator
 					ArrayList i_Eliminate = new ArrayList();
 					foreach (string key in i_NumStyles.Keys)
 					{
-						if ((string)i_NumStyles[key] == a_Common)
+						if ((string)i_NumStyles[key] == s_CommonList)
 						{
 							i_Eliminate.Add(key);
 						}
@@ -439,16 +439,16 @@ namespace PowerPointCreator
 						i_Common.i_Attribs[a_Key[0]] = a_Key[1];
 					}
 					i_Common.s_Name = string.Format("{0}_Common_{1}", s_Name, (n_Common++).ToIndexer(2));
-					// Appended after the real styles, so the indexes recorded in a_Common still
+					// Appended after the real styles, so the indexes recorded in s_CommonList still
 					// point at the original entries.
 					styles.Add(i_Common);
 
 					// remove the entries and reference the new common style
-					foreach (string n_Shape in a_Common.Split(new char[] { ',' }))
+					foreach (string s_StyleIndex in s_CommonList.Split(new char[] { ',' }))
 					{
-						if (n_Shape.Length > 0)
+						if (s_StyleIndex.Length > 0)
 						{
-							int n_Style = n_Shape.ToInt();
+							int n_Style = s_StyleIndex.ToInt();
 							cStyle i_Style = (cStyle)styles[n_Style];
 							foreach (string key in i_Eliminate)
 							{
@@ -487,15 +487,15 @@ namespace PowerPointCreator
 			}
 
 			ArrayList i_AttribKeys = new ArrayList(i_Attributes.Keys);
-			foreach (string t_Attrib in i_AttribKeys)
+			foreach (string s_Attrib in i_AttribKeys)
 			{
 				// remove attribs that are already set
-				if (t_Attrib.EndsWith("Font.NameAscii") || t_Attrib.EndsWith("Font.NameOther")
-					|| t_Attrib.EndsWith("ObjectThemeColor") || t_Attrib.EndsWith("SchemeColor")
-					|| t_Attrib.IndexOf(".ppBorderDiagonalUp.") >= 0
-					|| t_Attrib.IndexOf(".ppBorderDiagonalDown.") >= 0)
+				if (s_Attrib.EndsWith("Font.NameAscii") || s_Attrib.EndsWith("Font.NameOther")
+					|| s_Attrib.EndsWith("ObjectThemeColor") || s_Attrib.EndsWith("SchemeColor")
+					|| s_Attrib.IndexOf(".ppBorderDiagonalUp.") >= 0
+					|| s_Attrib.IndexOf(".ppBorderDiagonalDown.") >= 0)
 				{
-					i_Attributes.Remove(t_Attrib);
+					i_Attributes.Remove(s_Attrib);
 				}
 			}
 			// The key list is copied again because a Hashtable cannot be modified while it is
@@ -504,17 +504,17 @@ namespace PowerPointCreator
 			if (mb_DefaultShapes)
 			{
 				// get rid of some basic default settings, to create default Shapes.xml
-				foreach (string t_Attrib in i_AttribKeys)
+				foreach (string s_Attrib in i_AttribKeys)
 				{
-					if (t_Attrib.EndsWith(".Text")
-						|| t_Attrib.EndsWith("Font.Color.RGB")
-						|| t_Attrib.EndsWith("Font.Bold"))
+					if (s_Attrib.EndsWith(".Text")
+						|| s_Attrib.EndsWith("Font.Color.RGB")
+						|| s_Attrib.EndsWith("Font.Bold"))
 					{
-						i_Attributes.Remove(t_Attrib);
+						i_Attributes.Remove(s_Attrib);
 					}
-					else if (t_Attrib.StartsWith("Borders.") && t_Attrib.EndsWith(".Weight"))
+					else if (s_Attrib.StartsWith("Borders.") && s_Attrib.EndsWith(".Weight"))
 					{
-						i_Attributes.Remove(t_Attrib);
+						i_Attributes.Remove(s_Attrib);
 					}
 				}
 			}
@@ -522,17 +522,17 @@ namespace PowerPointCreator
 			{
 				// remove textRange and other text attribs that are the same as shape attribs.
 				// they are usually identical in simple shapes, but still different in most cases
-				foreach (string t_Attrib in i_AttribKeys)
+				foreach (string s_Attrib in i_AttribKeys)
 				{
-					if (t_Attrib.StartsWith("Shape.TextFrame2."))
+					if (s_Attrib.StartsWith("Shape.TextFrame2."))
 					{
-						string t_Attrib2 = t_Attrib.Replace("Shape.TextFrame2.", "Shape.TextFrame.");
+						string s_Attrib2 = s_Attrib.Replace("Shape.TextFrame2.", "Shape.TextFrame.");
 						// Throws if the TextFrame counterpart is absent only on the left side;
 						// here the left value always exists, and a missing counterpart simply
 						// compares unequal.
-						if (i_Attributes[t_Attrib].Equals(i_Attributes[t_Attrib2]))
+						if (i_Attributes[s_Attrib].Equals(i_Attributes[s_Attrib2]))
 						{
-							i_Attributes.Remove(t_Attrib);
+							i_Attributes.Remove(s_Attrib);
 						}
 					}
 				}
@@ -553,27 +553,27 @@ namespace PowerPointCreator
 			if (s_ObjPath.Length > 0) s_ObjPath += ".";
 			System.Windows.Forms.Application.DoEvents();
 
-			foreach (System.Reflection.PropertyInfo i in t_COM.GetProperties())
+			foreach (System.Reflection.PropertyInfo i_Property in t_COM.GetProperties())
 			{
 				// Application and Parent lead back up the object graph and would recurse without
 				// end.
-				if (i.CanRead && i.Name != "Application" && i.Name != "Parent")
+				if (i_Property.CanRead && i_Property.Name != "Application" && i_Property.Name != "Parent")
 				{
 					object o_Field = null;
-					if (i.Name == "Item")
+					if (i_Property.Name == "Item")
 					{
 						// many classes have an 'Item' property, which can not be called
-						System.Reflection.MethodInfo q_Dim = t_COM.GetMethod("get_Item");
+						System.Reflection.MethodInfo i_GetItem = t_COM.GetMethod("get_Item");
 						// Indexed Item properties cannot be read through GetValue, so get_Item is
 						// called with every value of an enum index; a non-enum index is skipped.
-						Type t_Dim = q_Dim.GetParameters()[0].ParameterType;
+						Type t_Dim = i_GetItem.GetParameters()[0].ParameterType;
 						if (t_Dim.IsEnum)
 						{
 							foreach (object o_Dim in Enum.GetValues(t_Dim))
 							{
 								try
 								{
-									o_Field = q_Dim.Invoke(o_COM, new object[] { o_Dim });
+									o_Field = i_GetItem.Invoke(o_COM, new object[] { o_Dim });
 								}
 								catch
 								{
@@ -583,18 +583,18 @@ namespace PowerPointCreator
 								}
 
 								string s_ObjPath2 = s_ObjPath + o_Dim.ToString();
-								Type t_COM2 = q_Dim.ReturnType;
+								Type t_COM2 = i_GetItem.ReturnType;
 								RecursiveAnalyzeCOM(o_Field, t_COM2, s_ObjPath2, i_Attributes, i_Defaults);
 							}
 						}
 					}
 					else
 					{
-						string s_ObjPath2 = s_ObjPath + i.Name;
-						Type t_COM2 = i.PropertyType;
+						string s_ObjPath2 = s_ObjPath + i_Property.Name;
+						Type t_COM2 = i_Property.PropertyType;
 						try
 						{
-							o_Field = i.GetValue(o_COM, null);
+							o_Field = i_Property.GetValue(o_COM, null);
 						}
 						catch
 						{
@@ -605,9 +605,9 @@ namespace PowerPointCreator
 							{
 								// Only writable simple values are recorded, since they must be set
 								// again when the slide is rebuilt.
-								if (i.CanWrite) // it is required for 'write-back'
+								if (i_Property.CanWrite) // it is required for 'write-back'
 								{
-									if (i.Name == "RGB" || i.Name == "SchemeColor")
+									if (i_Property.Name == "RGB" || i_Property.Name == "SchemeColor")
 									{
 										// Colors are stored as eight-digit hex, e.g. 255 becomes
 										// "0x000000FF".
