@@ -194,21 +194,21 @@ namespace PowerPointCreator
 				case "TABLE": {
 					int left = Functions.GetRemoveAttribInt(x_Shape.Name, atts, "Left", null);
 					int top  = Functions.GetRemoveAttribInt(x_Shape.Name, atts, "Top",  null);
-					string[] cws = Functions.GetRemoveAttribStr(x_Shape.Name, atts, "ColumnWidths", null).Split(',');
-					ArrayList wws = new ArrayList();
+					string[] colWidthTexts = Functions.GetRemoveAttribStr(x_Shape.Name, atts, "ColumnWidths", null).Split(',');
+					ArrayList colWidths = new ArrayList();
 					float requiredWidth = 0;
-					foreach(string c_ColWidth in cws) {
+					foreach(string c_ColWidth in colWidthTexts) {
 						float f = Functions.ToFloat(c_ColWidth);
-						wws.Add(f);
+						colWidths.Add(f);
 						requiredWidth += f;
 					}
 					// Column widths must add up to more than zero.
 					if (requiredWidth == 0) throw new Exception("You must specify <Table ColumnWidths=\"150,330,215\">");
 					// The table starts with one row; that row serves as the insertion anchor and
 					// is removed after filling.
-					i_Shape = i_Slide.Shapes.AddTable(1, wws.Count, left, top, requiredWidth, 1);
-					for(int col=0; col<wws.Count; ++col) {
-						i_Shape.Table.Columns[col + 1].Width = (float)wws[col];
+					i_Shape = i_Slide.Shapes.AddTable(1, colWidths.Count, left, top, requiredWidth, 1);
+					for(int col=0; col<colWidths.Count; ++col) {
+						i_Shape.Table.Columns[col + 1].Width = (float)colWidths[col];
 					}
 
 					//height greater than "maxHeight" corresponds to table is too long; without it, the room below the table
@@ -302,8 +302,8 @@ namespace PowerPointCreator
 				foreach(XmlNode x_Cell in x_Row.ChildNodes) {
 					mi_LogView.Write(LogView.eType.Trace, "Insert new Table Cell " + col);
 					if (x_Cell.Name != "Cell") throw new Exception("Invalid XML node '" + x_Cell.Name + "' in table row " + n_RowNo);
-					Hashtable h_Styles = Functions.GetMergedXmlAttributes(x_Cell, i_AllStyles);
-					int colSpan = Functions.GetRemoveAttribInt(null, h_Styles, "ColSpan", 1);
+					Hashtable cellAtts = Functions.GetMergedXmlAttributes(x_Cell, i_AllStyles);
+					int colSpan = Functions.GetRemoveAttribInt(null, cellAtts, "ColSpan", 1);
 					// Fails if the span goes past the last column; with 3 columns, col 2 with
 					// ColSpan 2 reaches 4 and is allowed.
 					if (col + colSpan > i_Table.Columns.Count + 1) throw new Exception("Too many cells or invalid ColSpan specified in table row " + n_RowNo);
@@ -314,7 +314,7 @@ namespace PowerPointCreator
 					if (colSpan > 1) i_TableCell.Merge(newRow.Cells[col - 1]);
 
 					string s_Name = string.Format("Table '{0}' Cell [{1}, {2}]", s_TableName, n_RowNo, col);
-					SetProperties(i_TableCell, typeof(Microsoft.Office.Interop.PowerPoint.Cell), h_Styles, s_Name);
+					SetProperties(i_TableCell, typeof(Microsoft.Office.Interop.PowerPoint.Cell), cellAtts, s_Name);
 					// The cell may grow by whatever height the table still has free, so a cell 20
 					// high in a 300 high table with a 420 limit may reach 140.
 					float f_MaxCellHeight = b_TooHigh ? 0 : f_MaxTableHeight - i_TableShape.Height + i_TableCell.Shape.Height;

@@ -144,13 +144,13 @@ namespace PowerPointCreator
 			string s_Orig = i_TxtRg.Text;
 			// Count of leading whitespace characters; TrimStart(null) trims all Unicode white
 			// space.
-			int s32_Positions = s_Orig.Length - s_Orig.TrimStart(null).Length;
-			int s32_Positione = s_Orig.Length - s_Orig.TrimEnd(null).Length;
+			int s32_Leading = s_Orig.Length - s_Orig.TrimStart(null).Length;
+			int s32_Trailing = s_Orig.Length - s_Orig.TrimEnd(null).Length;
 			// The tail is deleted first so the leading count's positions stay valid.
-			if (s32_Positione > 0)
-				i_TxtRg.Characters(1 + s_Orig.Length - s32_Positione, s32_Positione).Delete();
-			if (s32_Positions > 0)
-				i_TxtRg.Characters(1, s32_Positions).Delete();		
+			if (s32_Trailing > 0)
+				i_TxtRg.Characters(1 + s_Orig.Length - s32_Trailing, s32_Trailing).Delete();
+			if (s32_Leading > 0)
+				i_TxtRg.Characters(1, s32_Leading).Delete();		
 		}
 
 		// Set font info from XML HTML text.
