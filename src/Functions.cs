@@ -194,7 +194,7 @@ namespace PowerPointCreator
                     int g = Convert.ToInt32(s_Number.Substring(2, 2), 16);
                     int r = Convert.ToInt32(s_Number.Substring(0, 2), 16);
 
-                    // Note: WinServer color values are in a reverse RGB order!
+                    // Note: PowerPoint color values are in a reverse RGB order!
                     s32_Num = r + 256 * (g + 256 * b);
                 }
                 catch
