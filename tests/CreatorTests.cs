@@ -13,7 +13,7 @@ namespace PowerPointCreator.Tests
 {
 	public class CreatorTests
 	{
-		const string JOB_TEMPLATE =
+		const string STAFF_TEMPLATE =
 			"<Root><Styles><A TextFrame.TextRange.Font.Size=\"20\" TextFrame.TextRange.Font.Bold=\"msoTrue\" />" +
 			"<B TextFrame.TextRange.Font.Size=\"30\" /></Styles><Shapes>" +
 			"<TextBox Name=\"Title\" Left=\"10\" Top=\"10\" Width=\"400\" Style=\"A,B\">%Title%</TextBox>" +
@@ -30,7 +30,7 @@ namespace PowerPointCreator.Tests
 			string s_Dir = Helpers.NewFolder();
 			File.WriteAllText(Path.Combine(s_Dir, "logo.png"), "");
 			File.WriteAllText(Path.Combine(s_Dir, "Design.pot"), "");
-			File.WriteAllText(Path.Combine(s_Dir, "job.xml"), JOB_TEMPLATE);
+			File.WriteAllText(Path.Combine(s_Dir, "staff.xml"), STAFF_TEMPLATE);
 			DataTable i_People = new DataTable();
 			i_People.Columns.Add("Name");
 			i_People.Columns.Add("Age", typeof(int));
@@ -44,17 +44,17 @@ namespace PowerPointCreator.Tests
 
 			PPPcreator i_Creator = new PPPcreator(s_Dir, false, Helpers.Log);
 			i_Creator.LoadPresentation(Path.Combine(s_Dir, "out.ppt"));
-			Assert.Equal(1, i_Creator.InsertTemplateSlide(0, "Design.pot", "job.xml", i_Repl));
-			i_Creator.SavePresentation(Path.Combine(s_Dir, "job.ppt"));
+			Assert.Equal(1, i_Creator.InsertTemplateSlide(0, "Design.pot", "staff.xml", i_Repl));
+			i_Creator.SavePresentation(Path.Combine(s_Dir, "staff.ppt"));
 			i_Creator.ClosePowerPoint();
 
-			Presentation i_Pres = Helpers.Open(Path.Combine(s_Dir, "job.ppt"));
+			Presentation i_Pres = Helpers.Open(Path.Combine(s_Dir, "staff.ppt"));
 			Assert.Equal(2, i_Pres.Slides.Count);
 			Assert.Equal("First", Helpers.Text(i_Pres.Slides[2].Shapes[1]));
 			Slide i_Slide = i_Pres.Slides[1];
 			Assert.Equal(PpEntryEffect.ppEffectFade, i_Slide.SlideShowTransition.EntryEffect);
 			XmlDocument x_Saved = new XmlDocument();
-			x_Saved.Load(Path.Combine(s_Dir, "job.ppt"));
+			x_Saved.Load(Path.Combine(s_Dir, "staff.ppt"));
 			Assert.EndsWith("Design.pot", x_Saved.SelectSingleNode("Presentation/Slide[1]/@Design").Value);
 			Assert.Null(x_Saved.SelectSingleNode("Presentation/Slide[2]/@Design"));
 
